@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Intel.GALDETRO.Formats.Ini;
-using Intel.GALDETRO.Hardware.Usb;
 using Xunit;
 
 namespace Intel.GALDETRO.Hardware.Usb.Tests
