@@ -19,11 +19,12 @@ namespace Intel.GALDETRO.Hardware.Usb
         {
             List<USBDeviceInfo> devices = new List<USBDeviceInfo>();
             ManagementObjectCollection collection;
-            using (var searcher = new ManagementObjectSearcher(@"Select * From Win32_USBControllerDevice"))
+            using (var searcher = new ManagementObjectSearcher(@"Select * From Win32_USBHub"))
                 collection = searcher.Get();
             
             // Properties are read while iterating, before the collection is disposed, because the
             // objects come from it.
+            using (collection)
             foreach (var device in collection)
             {
                 devices.Add(new USBDeviceInfo(
@@ -33,7 +34,6 @@ namespace Intel.GALDETRO.Hardware.Usb
                 );
             }
 
-            collection.Dispose();
             usbDevices = devices;
             return devices;
         }
