@@ -126,7 +126,7 @@ namespace Intel.GALDETRO.Hardware.Usb
                             // zero.
                             if (myItemString.Contains(pid) && myItemString.Contains(vid))
                             {
-                                return true; ;
+                                return true;
                             }
                         }
                     }
